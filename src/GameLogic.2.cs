@@ -62,6 +62,8 @@ public partial class GameLogic : MonoBehaviour {
 			GameObject.Find("StartMenu/MenuLanguages/Content/" + Language.CurrentLanguage() + "/ButtonGraphic/Text" + Language.CurrentLanguage()).GetComponent<tk2dTextMesh>().textureGradient = 5;
 			GameObject.FindWithTag("ScrollbarMusic").GetComponent<tk2dUIScrollbar>().Value = MusicLevel;
 			GameObject.FindWithTag("ScrollbarSFX").GetComponent<tk2dUIScrollbar>().Value = SFXLevel;
+			GameObject.FindWithTag("ScrollbarMusic").GetComponent<tk2dUIScrollbar>().OnScroll += OnMusicScroll;
+			GameObject.FindWithTag("ScrollbarSFX").GetComponent<tk2dUIScrollbar>().OnScroll += OnSFXScroll;
 
 			charAnim = GameObject.FindWithTag("MainChar").animation;
 			menuCharAnim = GameObject.FindWithTag("MenuChar").animation;
@@ -124,6 +126,15 @@ public partial class GameLogic : MonoBehaviour {
 
 		public void OUYARequestPurchaseGame() {
 
+		}
+
+		/// <summary>
+		/// ObscuredPrefs found a saved value altered outside the game: every save is dropped, so no
+		/// altered progress stays.
+		/// </summary>
+		private void OnAlterationDetected() {
+			ObscuredPrefs.DeleteAll();
+			ObscuredPrefs.Save();
 		}
 
 		/// <summary>
@@ -431,6 +442,45 @@ public partial class GameLogic : MonoBehaviour {
 			StartCoroutine("EndLevel", stars);
 		}
 
+		/// <summary>
+		/// Pauses play: the pause screen comes in over the board, at x 0 as the completed screen,
+		/// and takes the focus. gamepausescreen 1 is the pause screen.
+		/// </summary>
+		public void PauseGame() {
+			if (!paused && !gamepaused && !MenuTransition) {
+				gamepaused = true;
+				gamepausescreen = 1;
+				controladorMapa.StopAllMovement();
+				MasterAudio.PlaySoundAndForget("Click", 1f);
+				Screen.sleepTimeout = SleepTimeout.SystemSetting;
+				PauseScreen.localPosition = new Vector3(0f,PauseScreen.localPosition.y,PauseScreen.localPosition.z);
+				SetActiveMenu(PauseScreen);
+			}
+		}
+
+		public void ResumeGame() {
+			if (gamepaused && gamepausescreen == 1 && !paused && !MenuTransition) {
+				gamepaused = false;
+				gamepausescreen = 0;
+				MasterAudio.PlaySoundAndForget("Click", 1f);
+				Screen.sleepTimeout = SleepTimeout.NeverSleep;
+				PauseScreen.localPosition = new Vector3(-300f,PauseScreen.localPosition.y,PauseScreen.localPosition.z);
+				SetActiveMenu(null);
+			}
+		}
+
+		/// <summary>
+		/// The pause screen's restart forgets the kept game first, so repeatLevel starts the level
+		/// anew instead of resuming it.
+		/// </summary>
+		public void RestartLevel() {
+			if (gamepaused && gamepausescreen == 1 && !paused && !MenuTransition) {
+				PauseScreen.localPosition = new Vector3(-300f,PauseScreen.localPosition.y,PauseScreen.localPosition.z);
+				controladorMapa.removeSavedLevel((int)levelNumber,(int)worldNumber);
+				StartCoroutine(repeatLevel());
+			}
+		}
+
 		public IEnumerator repeatLevel() {
 			// The buttons only respond while the result or pause screen is up and no menu fade is
 			// running.
@@ -605,5 +655,51 @@ public partial class GameLogic : MonoBehaviour {
 				BlackTex.enabled = false;
 				BlackScreen = false;
 			}
+		}
+
+		/// <summary>
+		/// Starts the level chosen on the level screen: fades to black, swaps the menu camera for the
+		/// game and GUI cameras, puts the level screen and the butterfly away, builds the board and
+		/// fades back in on play.
+		/// </summary>
+		private IEnumerator startNewGame() {
+			MasterAudio.PlaySoundAndForget("Click", 1f);
+			MenuTransition = true;
+			SetActiveMenu(null);
+			BlackScreen = true;
+			BlackTex.enabled = true;
+			BlackScreenAlpha = 0f;
+			while (BlackScreenAlpha < 0.6f) {
+				BlackScreenAlpha += Time.deltaTime * 0.8F;
+				BlackTex.color = new Color(BlackTex.color.r,BlackTex.color.g,BlackTex.color.b,BlackScreenAlpha);
+				yield return new WaitForFixedUpdate();
+			}
+			if (prefssave) {
+				ObscuredPrefs.Save();
+				prefssave = false;
+			}
+			MenuCamera.SetActive(false);
+			GameCamera.SetActive(true);
+			GUICamera.SetActive(true);
+			ChooseLevelScreen.localPosition = new Vector3(-5.74F,ChooseLevelScreen.localPosition.y,ChooseLevelScreen.localPosition.z);
+			ChooseLevelScreen.gameObject.SetActive(false);
+			pauseButterfly.SetActive(false);
+			txtLevel.text = levelNumber.ToString();
+			txtWorld.text = Language.Get("TXTLEVEL_"+worldNumber);
+			transMouseDown = null;
+			controladorMapa.InitLevel((int)levelNumber,(int)worldNumber,this);
+			paused = false;
+			gamepaused = false;
+			gamepausescreen = 0;
+			MenuTransition = false;
+			Screen.sleepTimeout = SleepTimeout.NeverSleep;
+			BlackScreenAlpha = 0.6f;
+			while (BlackScreenAlpha > 0f) {
+				BlackScreenAlpha -= Time.deltaTime * 0.8F;
+				BlackTex.color = new Color(BlackTex.color.r,BlackTex.color.g,BlackTex.color.b,BlackScreenAlpha);
+				yield return new WaitForFixedUpdate();
+			}
+			BlackTex.enabled = false;
+			BlackScreen = false;
 		}
 }

@@ -593,6 +593,45 @@ public partial class GameLogic : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// Back, outside play: dismisses an error, else acts as the open screen's return. The main menu's
+	/// return is the exit screen, the pause screen's is resume, the completed screen's is the level
+	/// screen.
+	/// </summary>
+	private void BackButtonPressed() {
+		if (!MenuTransition) {
+			if (showingError) {
+				StartCoroutine(DismissError());
+			} else if (gamepaused && gamepausescreen == 7) {
+				StartCoroutine(returnToLevelSelection());
+			} else if (gamepaused) {
+				ResumeGame();
+			} else if (CurrentMenu == 0) {
+				RequestExit();
+			} else if (CurrentMenu == 12) {
+				LanguagesReturn();
+			} else {
+				StartCoroutine(ReturnToMainMenu());
+			}
+		}
+	}
+
+	/// <summary>
+	/// Start pauses play, resumes from the pause screen and goes on to the next level from the
+	/// completed screen.
+	/// </summary>
+	private void StartButtonPressed() {
+		if (!MenuTransition) {
+			if (!paused && !gamepaused) {
+				PauseGame();
+			} else if (gamepaused && gamepausescreen == 7) {
+				StartCoroutine(nextLevel());
+			} else if (gamepaused) {
+				ResumeGame();
+			}
+		}
+	}
+
 	private void PressButton() {
 		if (ActiveUIITem != null) {
 			// On the language and usage-info screens, confirming an entry moves focus to the
@@ -763,6 +802,25 @@ public partial class GameLogic : MonoBehaviour {
 				childT.parent = glow;
 				childT.localPosition = new Vector3(-0.2f, 0.11f, -0.05f);
 			}
+		}
+	}
+
+	/// <summary>
+	/// Shows the star total and each world's pack open in its color, or locked as a locked level
+	/// is: at half brightness, with a padlock.
+	/// </summary>
+	private void updateWorldSelector() {
+		starCountWorldSelector.text = totalStars + " / 3000";
+		for (int worldIdx = 0; worldIdx < 10; worldIdx++) {
+			Transform world = ChooseWorldScreenContent.Find((worldIdx + 1).ToString());
+			Color baseC = LevelScreensColors[worldIdx];
+			bool locked = levelPack[worldIdx].unlocked == 0;
+			if (locked) {
+				world.GetComponent<tk2dSlicedSprite>().color = new Color(baseC.r * 0.5f, baseC.g * 0.5f, baseC.b * 0.5f, 1.0f);
+			} else {
+				world.GetComponent<tk2dSlicedSprite>().color = baseC;
+			}
+			world.Find("Padlock").gameObject.SetActive(locked);
 		}
 	}
 

@@ -120,6 +120,50 @@ public partial class GameLogic : MonoBehaviour {
 		CBManager.instance.OnLeaderboardHighscore -= OnGlobalRankingsLoaded;
 	}
 	
+	public void RequestRankings () {
+		StartCoroutine("ChangeMenu", 23);
+	}
+	
+	public void RequestGlobalRankings () {
+        if (MenuTransition == true)
+            return;
+
+		LoadGlobalRankingsPage(1);
+		StartCoroutine("ChangeMenu", 24);
+	}
+	
+	public void NextGlobalRankingsPage()
+	{
+		MasterAudio.PlaySoundAndForget("Click",1f);
+		LoadGlobalRankingsPage(rankingsPage+1);
+	}
+	
+	public void PreviousGlobalRankingsPage()
+	{
+		MasterAudio.PlaySoundAndForget("Click",1f);
+		LoadGlobalRankingsPage(rankingsPage-1);
+	}
+	
+	public void LoadGlobalRankingsPage (int page) {
+        // As for the friends' rankings: the flag is cleared in OnGlobalRankingsLoaded.
+        if (LoadingMenu == true)
+            return;
+        LoadingMenu = true;
+
+		rankingsPage = page;
+		
+		CBManager.instance.OnLeaderboardHighscore += OnGlobalRankingsLoaded;
+        CBManager.instance.LeaderboardHighscore(Rankings, CBLeaderboardInterval.Total, page);
+	}
+	
+	public void RequestFriendRankings () {
+        if (MenuTransition == true)
+            return;
+
+		LoadFriendRankingsPage(1);
+		StartCoroutine("ChangeMenu", 14);
+	}
+	
 	public void NextFriendRankingsPage()
 	{
 		MasterAudio.PlaySoundAndForget("Click",1f);
@@ -582,6 +626,38 @@ public partial class GameLogic : MonoBehaviour {
 		StartCoroutine("ChangeMenu", 5);
 	}
 	
+	public void RequestPlay () {
+		StartCoroutine("ChangeMenu", CurrentMenus.CHOOSE_WORLD_SCREEN);
+	}
+	
+	public void RequestCustomize () {
+		StartCoroutine("ChangeMenu", 1);
+	}
+	
+	public void RequestOptions () {
+		StartCoroutine("ChangeMenu", 2);
+	}
+	
+	public void RequestLanguages () {
+		StartCoroutine("ChangeMenu", 6);
+	}
+	
+	// Social needs an account: without one, the login screen opens from the main menu.
+	public void RequestSocial () {
+		if (CBManager.instance.loggedUser != null)
+			StartCoroutine("ChangeMenu", 4);
+		else
+			StartCoroutine("ChangeMenu", 9);
+	}
+	
+	// The options' account button: the account screen when logged in, else the login screen.
+	public void RequestAccount () {
+		if (CBManager.instance.loggedUser != null)
+			StartCoroutine("ChangeMenu", 8);
+		else
+			StartCoroutine("ChangeMenu", 7);
+	}
+	
 	public void SolbeLixLogOut()
 	{
 		//We need to re-initialize the game.
@@ -603,12 +679,12 @@ public partial class GameLogic : MonoBehaviour {
 				accountLevelPack[i] = new LevelPack(numberOfSector);
 				LevelPack levelPkg = levelPack[i];
 				// Stars are recounted from the local levelPack: a level value v of at least 2 adds
-				// v-2, so 4 adds 2 stars and 2 adds none.
+				// v-1, so 4 adds 3 stars and 2 adds 1.
 				for (j = 0; j < 100; j++)
 				{
 					if ((byte)levelPkg.levels[j] >= 2)
 					{
-						totalStars += (byte)levelPkg.levels[j] - 2;
+						totalStars += (byte)levelPkg.levels[j] - 1;
 					}
 				}
 			}
@@ -677,6 +753,17 @@ public partial class GameLogic : MonoBehaviour {
 			MenuSuccess.localPosition = new Vector3(MenuSuccess.localPosition.x, 2, MenuSuccess.localPosition.z); //Faster fix to IOS crash
 		}
 		StartCoroutine(showNewContent());
+	}
+	
+	/// <summary>
+	/// Content unlocked while a banner was up is announced, once, with a banner of its own.
+	/// </summary>
+	private IEnumerator showNewContent() {
+		if (newcontentunlocked) {
+			newcontentunlocked = false;
+			ShowSuccess("TXTNEWCONTENTUNLOCKED");
+		}
+		yield break;
 	}
 	
 	public void ShowSuccess(string Msg)

@@ -568,6 +568,58 @@ public partial class GameLogic : MonoBehaviour
 		UsageInfoScreen.Find ( "Reject" ).GetComponent<tk2dUIToggleControl>( ).IsOn=true;
 	}
 	
+	/// <summary>
+	/// Language entries are named by their code. The highlight moves from the old entry to the new
+	/// one.
+	/// </summary>
+	public void ChooseLanguage(tk2dUIItem button)
+	{
+		string oldLanguage = Language.CurrentLanguage();
+		string newLanguage = button.gameObject.name;
+		MasterAudio.PlaySoundAndForget("Click");
+		LanguagesScreen.Find("Content/" + oldLanguage + "/ButtonGraphic/Text" + oldLanguage).GetComponent<tk2dTextMesh>().textureGradient = 0;
+		Language.SwitchLanguage(newLanguage);
+		LanguagesScreen.Find("Content/" + newLanguage + "/ButtonGraphic/Text" + newLanguage).GetComponent<tk2dTextMesh>().textureGradient = 5;
+	}
+	
+	/// <summary>
+	/// On first start the return marks the first start done and offers the login, with the "not
+	/// now" label; from the options it goes back.
+	/// </summary>
+	public void LanguagesReturn()
+	{
+		if (MenuTransition == true)
+			return;
+		
+		if (CurrentMenu == 12)
+		{
+			ObscuredPrefs.SetBool("GameFirstStart", false);
+			prefssave = true;
+			
+			txtSolbeLixLoginReturn.keyValue="TXTNOTNOW";
+			
+			txtSolbeLixLoginReturn.LocalizeTextMesh("TXTNOTNOW");
+			
+			StartCoroutine("ChangeMenu", 9);
+		}
+		else
+		{
+			StartCoroutine(ReturnToMainMenu());
+		}
+	}
+	
+	void OnMusicScroll(tk2dUIScrollbar scrollbar)
+	{
+		MusicLevel = scrollbar.Value;
+		MasterAudio.PlaylistMasterVolume = MusicLevel;
+	}
+	
+	void OnSFXScroll(tk2dUIScrollbar scrollbar)
+	{
+		SFXLevel = scrollbar.Value;
+		MasterAudio.MasterVolumeLevel = SFXLevel;
+	}
+	
 	void RequestUsageInformation()
 	{
 		StartCoroutine("ChangeMenu", 20);

@@ -88,6 +88,15 @@ public partial class GameLogic : MonoBehaviour {
 			}
 		}
 	}
+	public void BuyThisWorld() {
+		initiateIAP("levelpack_"+worldNumber);
+	}
+	public void BuyAllWorlds() {
+		initiateIAP("levelpacks_2_10");
+	}
+	public void BuyThisLevel() {
+		initiateIAP("unlockonelevel");
+	}
 	public void BuyThisCat() {
 	}
 	public void BuyAllCats() {

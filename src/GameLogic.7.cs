@@ -4,10 +4,6 @@ using System;
 
 using Random = System.Random;
 
-using Flags = FlagsManager.Values;
-using UpgradesNames = UpgradeManager.Values;
-using MGSounds = SoundManager.MusicSources;
-
 public partial class GameLogic: MonoBehaviour 
 {
 	/// <summary>
@@ -29,5 +25,16 @@ public partial class GameLogic: MonoBehaviour
             // count limits which slots are reachable.
             levels = new ObscuredByte[100];
 		}
+	}
+	
+	/// <summary>
+	/// The ChangeMenu cases that the world and level screens open.
+	/// </summary>
+	public static class CurrentMenus
+	{
+		public const int CHOOSE_WORLD_SCREEN = 26;
+		public const int CHOOSE_LEVEL_SCREEN = 27;
+		public const int UNLOCK_WORLD = 32;
+		public const int UNLOCK_LEVEL = 33;
 	}
 }

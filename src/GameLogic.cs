@@ -758,8 +758,8 @@ public partial class GameLogic : MonoBehaviour{
 				}else{
 					// Started by name so the message can be passed as the coroutine argument.
 					StartCoroutine("ShowError","TXTERRORINPURCHASE");
-					StartCoroutine(ReturnToMainMenu());
 					MenuTransition=false;	
+					StartCoroutine(ReturnToMainMenu());
 				}	
 			}
 			yield return null;
