@@ -392,8 +392,12 @@ public partial class GameLogic : MonoBehaviour {
 					}
 					i++;
 				}
+			}
+			// The pack's levels are written whenever a level's stars rose, not only when a level
+			// was opened, so that a better score is kept.
+			if (unlocknewlevel || updateScore) {
 				byte[] auxLevels = new byte[100];
-				i = 0;
+				int i = 0;
 				while ( i < 100) {
 					auxLevels[i] = (byte)levelP.levels[i];
 					i++;

@@ -84,7 +84,7 @@ public class AccountTests : GameTest {
 		Launch();
 		LogIn("ann");
 		string server = File.ReadAllText(Path.Combine(Application.persistentDataPath, "cbserver.json"));
-		Assert.Contains("\"LevelPack_1\":\"" + new string('4', 70) + new string('0', 30) + "\"", server);
+		Assert.Contains("\"LevelPack_1\":\"" + new string('4', 70) + "1" + new string('0', 29) + "\"", server);
 		Assert.Contains("\"score\":210", server);
 		Assert.Contains("\"level\":\"69\"", server);
 		Assert.False(ObscuredPrefs.HasKey("ToUpdateLevelPackLevels_1"));

@@ -68,11 +68,12 @@ public abstract class GameTest : IDisposable {
 		return GameObject.FindWithTag(tag).GetComponent<tk2dTextMesh>().text;
 	}
 
-	/// <summary>Saved progress of a pack: its first levels at that level value (n stars = n + 1).</summary>
+	/// <summary>Saved progress of a pack: its first levels at that value (n stars = n + 1), the next open.</summary>
 	protected static void SaveProgress(int pack, int levels, byte value) {
 		byte[] bytes = new byte[100];
 		for (int i = 0; i < levels; i++)
 			bytes[i] = value;
+		bytes[levels] = 1;
 		ObscuredPrefs.SetByteArray("LevelPackLevels_" + pack, bytes);
 		ObscuredPrefs.Save();
 	}
