@@ -94,7 +94,7 @@ public static class SceneContent {
 		Tagged("MenuChar", game.MenuChars);
 		Tagged("MenuCharMesh", game.MenuChars).AddComponent<BoxCollider>().size = new Vector3(0.6f, 1.2f, 0.5f);
 		game.menuCharFinger.parent = game.MenuChars;
-		game.menuCharFinger.localPosition = new Vector3(0.7f, -1.16f, 0f);
+		game.menuCharFinger.localPosition = new Vector3(1.4f, -0.8f, 0f);
 		GameObject butterfly = Tagged("MenuButterfly", null);
 		butterfly.transform.localPosition = new Vector3(0.71f, -1.16f, 0f);
 		butterfly.AddComponent<PauseButterfly>();

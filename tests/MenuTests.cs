@@ -78,12 +78,12 @@ public class MenuTests : GameTest {
 		Do("click ChooseLanguage ES");
 		Assert.Equal(0, game.LanguagesScreen.Find("Content/EN/ButtonGraphic/TextEN").GetComponent<tk2dTextMesh>().textureGradient);
 		Assert.Equal(5, game.LanguagesScreen.Find("Content/ES/ButtonGraphic/TextES").GetComponent<tk2dTextMesh>().textureGradient);
-		Do("click LanguagesReturn");
+		Do("b");
 		Assert.Equal("SolbeLixLoginTrans", Screens);
 		Assert.Equal("Ahora no", Tagged("MenuLoginReturnTXT"));
 		Restart();
 		Assert.Equal("MainMenuScreen", Screens);
-		Do("click RequestOptions", "click RequestLanguages", "click ChooseLanguage EN", "b");
+		Do("click RequestOptions", "click RequestLanguages", "click ChooseLanguage EN", "click LanguagesReturn");
 		Assert.Equal("OptionsScreen", Screens);
 		Do("click SolbeLixLogin");
 		Assert.Equal("Please enter your username", Tagged("MenuErrorTXT"));

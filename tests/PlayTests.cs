@@ -87,8 +87,57 @@ public class PlayTests : GameTest {
 		Assert.Equal("ChooseLevelScreen", Screens);
 	}
 
+	const string Level2 = "######\n##   #\n#@$$ #\n# .. #\n######\n";
+
 	[Fact]
-	public void PauseResumesRestartsAndLeavesKeepingTheGame() {
+	public void WallsAndBlockedBallsStopTheCatAndStepsAreUndone() {
+		Play(1, 2);
+		Do("right", "up");
+		Assert.Equal(Level2, Program.Board());
+		Do("down", "right", "right", "right", "up", "b");
+		Assert.Equal("######\n##   #\n# $$ #\n# ..@#\n######\n", Program.Board());
+		Do("up", "up", "left", "down");
+		Assert.Equal("######\n##   #\n# $@ #\n# .* #\n######\n", Program.Board());
+		Do("x", "down", "right", "up", "up");
+		Assert.Equal("######\n##$  #\n# @$ #\n# .. #\n######\n", Program.Board());
+	}
+
+	[Fact]
+	public void TouchWalksSwipesAndHoldsTheCat() {
+		Play(1, 2);
+		Do("tap 2 2");
+		Assert.Equal(Level2, Program.Board());
+		Do("tap 4 1");
+		Assert.Equal("######\n##  @#\n# $$ #\n# .. #\n######\n", Program.Board());
+		Do("tap 3 1", "swipe 3 1 3 3");
+		Assert.Equal("######\n##   #\n# $@ #\n# .* #\n######\n", Program.Board());
+		Do("tap 2 1", "hold 2 3 0.4");
+		Assert.Equal("######\n##   #\n# @  #\n# ** #\n######\n", Program.Board());
+		Assert.Equal("LevelCompletedScreen", Screens);
+		Assert.Equal("Pushes: 2", game.levelMovementsTXT.text);
+	}
+
+	[Fact]
+	public void AGameLeftIsKeptAndResumed() {
+		Play(1, 2);
+		Do("down", "right", "start", "click returnToLevelSelection");
+		Assert.Equal("ChooseLevelScreen", Screens);
+		Assert.Equal(1, Marks(2, "Savesmall"));
+		const string left = "######\n##   #\n# $$ #\n# +. #\n######\n";
+		Do("click ChooseLevel 2");
+		Assert.Equal(left, Program.Board());
+		Restart();
+		Play(1, 2);
+		Assert.Equal(left, Program.Board());
+		Do("start", "click RestartLevel");
+		Assert.Equal(Level2, Program.Board());
+		Assert.Equal("", Screens);
+		Do("start", "click returnToLevelSelection");
+		Assert.Equal(0, Marks(2, "Savesmall"));
+	}
+
+	[Fact]
+	public void PauseStopsPlayUntilResumed() {
 		Play(1, 1);
 		Do("start");
 		Assert.Equal("PauseScreen", Screens);
@@ -96,9 +145,11 @@ public class PlayTests : GameTest {
 		Assert.Equal("#####\n#@$.#\n#####\n", Program.Board());
 		Do("b");
 		Assert.Equal("", Screens);
+		Do("start", "start");
+		Assert.Equal("", Screens);
 		Do("start", "down", "a");
 		Assert.Equal("", Screens);
-		Do("click PauseGame", "click returnToLevelSelection");
-		Assert.Equal("ChooseLevelScreen", Screens);
+		Do("right");
+		Assert.Equal("LevelCompletedScreen", Screens);
 	}
 }

@@ -60,6 +60,9 @@ public class SocialTests : GameTest {
 		for (int i = 1; i <= 7; i++) {
 			Account("f" + i);
 			Request("f" + i, "ann");
+			Account("g" + i);
+			Request("g" + i, "ann");
+			Request("ann", "g" + i);
 		}
 		LogIn("ann");
 		Do("click RequestSocial", "click RequestAddFriends", "type InputAddFriend ann", "click AddFriend");
@@ -84,15 +87,21 @@ public class SocialTests : GameTest {
 		Program.Settle();
 		Assert.Equal("Request ignored", Tagged("MenuSuccessTXT"));
 		Assert.Equal("f2", Row(requests, "0", "1User"));
-		Do("b", "click RequestFriendsList");
+		Assert.False(Shown(requests, "5"));
+		Do("b", "click RequestFriendsList", "click NextFriendsPage");
 		Transform friends = game.FriendsListScreen;
-		Assert.Equal("f7", Row(friends, "0", "1User"));
-		friends.Find("0/BtnRemove").GetComponent<tk2dUIItem>().Release();
+		Assert.Equal("f7", Row(friends, "6", "1User"));
+		Assert.Equal("g7", Row(friends, "7", "1User"));
+		friends.Find("7/BtnRemove").GetComponent<tk2dUIItem>().Release();
 		Program.Settle();
 		Assert.Equal("Friend removed", Tagged("MenuSuccessTXT"));
-		Assert.True(Shown(friends, "NoFriends"));
-		Do("b", "click RequestCheckNewFriends");
-		Assert.Equal("f6", Row(requests, "4", "1User"));
-		Assert.False(Shown(requests, "5"));
+		Assert.False(Shown(friends, "7"));
+		friends.Find("6/BtnRemove").GetComponent<tk2dUIItem>().Release();
+		Program.Settle();
+		Assert.False(Shown(friends, "BtnNext"));
+		Assert.Equal("g6", Row(friends, "5", "1User"));
+		Do("b", "click RequestFriendsList");
+		Assert.Equal("g1", Row(friends, "0", "1User"));
+		Assert.False(Shown(friends, "6"));
 	}
 }
