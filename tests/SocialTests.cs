@@ -6,6 +6,15 @@ public class SocialTests : GameTest {
 		return screen.Find(row + "/" + text).GetComponent<tk2dTextMesh>().text;
 	}
 
+	int Rows(Transform screen) {
+		int rows = 0, n;
+		for (int i = 0; i < screen.childCount; i++) {
+			if (screen.GetChild(i).gameObject.activeSelf && int.TryParse(screen.GetChild(i).name, out n))
+				rows++;
+		}
+		return rows;
+	}
+
 	bool Shown(Transform screen, string child) {
 		return screen.Find(child).gameObject.activeSelf;
 	}
@@ -37,7 +46,7 @@ public class SocialTests : GameTest {
 		Assert.Equal("p2", Row(screen, "0", "2User"));
 		Assert.Equal("#11", Row(screen, "0", "1Number"));
 		Assert.Equal("p1", Row(screen, "1", "2User"));
-		Assert.False(screen.Find("2").gameObject.activeSelf);
+		Assert.Equal(2, Rows(screen));
 		Assert.True(Shown(screen, "BtnPrevious"));
 		Assert.False(Shown(screen, "BtnNext"));
 		Do("click PreviousGlobalRankingsPage");
@@ -87,7 +96,7 @@ public class SocialTests : GameTest {
 		Program.Settle();
 		Assert.Equal("Request ignored", Tagged("MenuSuccessTXT"));
 		Assert.Equal("f2", Row(requests, "0", "1User"));
-		Assert.False(Shown(requests, "5"));
+		Assert.Equal(5, Rows(requests));
 		Do("b", "click RequestFriendsList", "click NextFriendsPage");
 		Transform friends = game.FriendsListScreen;
 		Assert.Equal("f7", Row(friends, "6", "1User"));
@@ -95,13 +104,13 @@ public class SocialTests : GameTest {
 		friends.Find("7/BtnRemove").GetComponent<tk2dUIItem>().Release();
 		Program.Settle();
 		Assert.Equal("Friend removed", Tagged("MenuSuccessTXT"));
-		Assert.False(Shown(friends, "7"));
+		Assert.Equal(1, Rows(friends));
 		friends.Find("6/BtnRemove").GetComponent<tk2dUIItem>().Release();
 		Program.Settle();
 		Assert.False(Shown(friends, "BtnNext"));
 		Assert.Equal("g6", Row(friends, "5", "1User"));
 		Do("b", "click RequestFriendsList");
 		Assert.Equal("g1", Row(friends, "0", "1User"));
-		Assert.False(Shown(friends, "6"));
+		Assert.Equal(6, Rows(friends));
 	}
 }
