@@ -79,8 +79,10 @@ public static class Program {
 			Touch(Cell(w, 3), TouchPhase.Ended);
 			break;
 		case "gui":
+			// A touch on the screen, which Unity's mouse simulation also makes a GUI click.
 			Input.Click(Number(w[1]), Number(w[2]));
-			Engine.Step();
+			Touch(new Vector2(Number(w[1]), Screen.height - Number(w[2])), TouchPhase.Began);
+			Touch(new Vector2(Number(w[1]), Screen.height - Number(w[2])), TouchPhase.Ended);
 			break;
 		case "wait":
 			Engine.Run(Number(w[1]));

@@ -24,11 +24,11 @@ public class AnimationTests : GameTest {
 	[Fact]
 	public void TheMenuCatPunchesWhenTouchedOrWhenTheButterflyComesBy() {
 		game.menuCharFinger.localPosition = new Vector3(9f, 9f, 0f);
-		Vector3 mesh = GameObject.FindWithTag("MenuCamera").camera.WorldToScreenPoint(GameObject.FindWithTag("MenuCharMesh").transform.position);
-		Input.SetTouches(new Touch(0, new Vector2(mesh.x, mesh.y), TouchPhase.Began));
-		Wait(0.04f);
+		Do("gui 480 100");
+		Assert.False(Punching(MenuCat));
+		Do("gui 480 272");
 		Assert.True(Punching(MenuCat));
-		Wait(0.7f);
+		Wait(0.5f);
 		Transform butterfly = GameObject.FindWithTag("MenuButterfly").transform;
 		butterfly.position = game.menuCharFinger.position;
 		butterfly.localEulerAngles = new Vector3(325f, 60f, 0f);

@@ -82,6 +82,8 @@ public class PlayTests : GameTest {
 		Do("b", "b");
 		Assert.Equal("180 / 3000", game.starCountWorldSelector.text);
 		Assert.False(Locked(2));
+		Assert.Equal(game.LevelScreensColors[1], game.ChooseWorldScreenContent.Find("2").GetComponent<tk2dSlicedSprite>().color);
+		Assert.Equal(0.5f * game.LevelScreensColors[2].b, game.ChooseWorldScreenContent.Find("3").GetComponent<tk2dSlicedSprite>().color.b);
 		Assert.Equal(1, ObscuredPrefs.GetInt("LevelPack_2", 0));
 		Do("click ChooseWorld 2");
 		Assert.Equal("ChooseLevelScreen", Screens);

@@ -31,11 +31,9 @@ public class CBUser {
 	public string username;
 }
 
+/// <summary>The game has one leaderboard; the service keeps one best score an account.</summary>
 public class CBLeaderboard {
-	public int id;
-
 	public CBLeaderboard(int id, string name, string description) {
-		this.id = id;
 	}
 }
 

@@ -36,10 +36,6 @@ namespace UnityEngine {
 			Vector3 d = a - b;
 			return (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
 		}
-
-		public override string ToString() {
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", x, y, z);
-		}
 	}
 
 	public struct Color {

@@ -7,15 +7,13 @@ using UnityEngine.PSM.Environment;
 
 namespace UnityEngine.PSM.Environment {
 	public enum CommonDialogState {
-		None,
 		Running,
 		Finished
 	}
 
 	public enum CommonDialogResult {
 		OK,
-		Cancelled,
-		Error
+		Cancelled
 	}
 }
 
