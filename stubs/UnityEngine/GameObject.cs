@@ -30,9 +30,8 @@ namespace UnityEngine {
 		}
 
 		/// <summary>A copy of a prefab, its components and children with it.</summary>
-		public static T Instantiate<T>(T original) where T : Object {
-			Transform t = original as Transform;
-			return t == null ? original : (T)(Object)t.gameObject.Copy(null).transform;
+		public static Transform Instantiate(Transform original) {
+			return original.gameObject.Copy(null).transform;
 		}
 	}
 
