@@ -97,9 +97,4 @@ public class AccountTests : GameTest {
 		Assert.Equal(210, (int)Get<ObscuredInt>("totalStars"));
 		Assert.Same(game.catTextures[1], NextCat());
 	}
-
-	Texture NextCat() {
-		Do("click RequestCustomize", "click NextCustomizeCat");
-		return game.catMaterial.mainTexture;
-	}
 }

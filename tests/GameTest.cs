@@ -60,10 +60,6 @@ public abstract class GameTest : IDisposable {
 		return (T)typeof(GameLogic).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 	}
 
-	protected static string Text(Transform t) {
-		return t.GetComponent<tk2dTextMesh>().text;
-	}
-
 	protected static string Tagged(string tag) {
 		return GameObject.FindWithTag(tag).GetComponent<tk2dTextMesh>().text;
 	}
@@ -95,6 +91,12 @@ public abstract class GameTest : IDisposable {
 		Account(name);
 		Do("type SolbeLixUsernameLogin " + name, "type SolbeLixPasswordLogin secret", "click SolbeLixLogin");
 		Assert.Equal(name, Tagged("SolbeLixCurrUsername"));
+	}
+
+	/// <summary>The next cat skin the customize screen offers.</summary>
+	protected Texture NextCat() {
+		Do("click RequestCustomize", "click NextCustomizeCat");
+		return game.catMaterial.mainTexture;
 	}
 
 	protected bool Locked(int world) {

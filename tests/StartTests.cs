@@ -35,10 +35,6 @@ public class StartTests : GameTest {
 		Assert.Same(game.catTextures[1], NextCat());
 	}
 
-	Texture NextCat() {
-		Do("click RequestCustomize", "click NextCustomizeCat");
-		return game.catMaterial.mainTexture;
-	}
 
 	[Fact]
 	public void RestoredTicketsOpenWhatWasPaidFor() {
