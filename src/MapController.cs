@@ -210,6 +210,9 @@ public class MapController : MonoBehaviour {
 	/// </summary>
 	public void Undo(int steps) {
 		StopAllMovement();
+		if (moves.Length == 0) {
+			return;
+		}
 		for (int i = 0; i < steps && moves.Length > 0; i++) {
 			char move = moves[moves.Length - 1];
 			int direction = stepLetters.IndexOf(char.ToLower(move));
