@@ -596,7 +596,7 @@ public partial class GameLogic : MonoBehaviour {
 	/// <summary>
 	/// Back, outside play: dismisses an error, else acts as the open screen's return. The main menu's
 	/// return is the exit screen, the pause screen's is resume, the completed screen's is the level
-	/// screen.
+	/// screen, and the customize screen's keeps the skins chosen.
 	/// </summary>
 	private void BackButtonPressed() {
 		if (!MenuTransition) {
@@ -610,6 +610,8 @@ public partial class GameLogic : MonoBehaviour {
 				RequestExit();
 			} else if (CurrentMenu == 12) {
 				LanguagesReturn();
+			} else if (CurrentMenu == 1) {
+				CustomizeReturnToMainMenu();
 			} else {
 				StartCoroutine(ReturnToMainMenu());
 			}

@@ -627,6 +627,7 @@ public partial class GameLogic : MonoBehaviour {
 	}
 	
 	public void RequestPlay () {
+		updateWorldSelector();
 		StartCoroutine("ChangeMenu", CurrentMenus.CHOOSE_WORLD_SCREEN);
 	}
 	
@@ -679,12 +680,14 @@ public partial class GameLogic : MonoBehaviour {
 				accountLevelPack[i] = new LevelPack(numberOfSector);
 				LevelPack levelPkg = levelPack[i];
 				// Stars are recounted from the local levelPack: a level value v of at least 2 adds
-				// v-1, so 4 adds 3 stars and 2 adds 1.
+				// v-1, so 4 adds 3 stars and 2 adds 1, to the total and to the pack's count.
+				levelPkg.starsnumber = 0;
 				for (j = 0; j < 100; j++)
 				{
 					if ((byte)levelPkg.levels[j] >= 2)
 					{
 						totalStars += (byte)levelPkg.levels[j] - 1;
+						levelPkg.starsnumber += (byte)levelPkg.levels[j] - 1;
 					}
 				}
 			}

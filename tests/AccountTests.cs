@@ -90,11 +90,14 @@ public class AccountTests : GameTest {
 		Assert.False(ObscuredPrefs.HasKey("ToUpdateLevelPackLevels_1"));
 		ObscuredPrefs.DeleteAll();
 		ObscuredPrefs.SetBool("GameFirstStart", false);
-		ObscuredPrefs.Save();
+		SaveProgress(1, 2, 2);
 		Launch();
 		Assert.True(Locked(2));
-		Do("type SolbeLixUsernameLogin ann", "type SolbeLixPasswordLogin secret", "click SolbeLixLogin");
-		Assert.Equal(210, (int)Get<ObscuredInt>("totalStars"));
+		Do("type SolbeLixUsernameLogin ann", "type SolbeLixPasswordLogin secret", "click SolbeLixLogin", "click RequestPlay");
+		Assert.Equal("210 / 3000", game.starCountWorldSelector.text);
+		Do("click ReturnToMainMenu");
 		Assert.Same(game.catTextures[1], NextCat());
+		Do("click SolbeLixLogOut", "click RequestPlay", "click ChooseWorld 1");
+		Assert.Equal("2 / 300", game.starCountLevelSelector.text);
 	}
 }

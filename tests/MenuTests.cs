@@ -131,7 +131,7 @@ public class MenuTests : GameTest {
 		Assert.Same(game.catTextures[1], game.catMaterial.mainTexture);
 		Assert.Same(game.necklaceTextures[0], game.matNecklace.mainTexture);
 		Assert.Same(game.ballTextures[5], game.matBalls.mainTexture);
-		Do("click CustomizeReturnToMainMenu");
+		Do("b");
 		Restart();
 		Assert.Same(game.catTextures[1], game.catMaterial.mainTexture);
 		Assert.True(game.catNecklace.enabled);
