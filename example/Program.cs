@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 public static class Program {
@@ -20,6 +21,7 @@ public static class Program {
 		Engine.Reset();
 		Analytics.gua = new Analytics();
 		game = SceneContent.Load();
+		Engine.onFrame += ShowTexts;
 		GameObject.Find("ClickMe").GetComponent<Button>().addEventListener("click", data => Console.WriteLine("dispatched: click " + data));
 		Settle();
 		Show();
@@ -121,8 +123,13 @@ public static class Program {
 		return new Vector2(p.x, p.y);
 	}
 
-	/// <summary>A scene button sends the method to the game with the item at that path, or a blank one.</summary>
+	/// <summary>
+	/// A scene button sends the method to the game with the item at that path, or a blank one. It
+	/// sends a public method of the game or one that a button of the scene content is set to send.
+	/// </summary>
 	static void Click(string method, string path) {
+		if (!SceneContent.Methods.Contains(method) && !typeof(GameLogic).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Any(m => m.Name == method))
+			throw new FormatException();
 		tk2dUIItem item = null;
 		if (path != null)
 			item = UnityEngine.Object.FindObjectsOfType<tk2dUIItem>().FirstOrDefault(i => Name(i.transform) == path || i.name == path) ?? new GameObject(path).AddComponent<tk2dUIItem>();
@@ -156,12 +163,6 @@ public static class Program {
 		if (focused != focus && focused != "")
 			Console.WriteLine("focus: " + focused);
 		focus = focused;
-		foreach (tk2dTextMesh text in UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>()) {
-			string old;
-			if ((texts.TryGetValue(text, out old) ? old : "") != text.text)
-				Console.WriteLine("text " + Name(text.transform) + ": " + text.text);
-			texts[text] = text.text;
-		}
 		if (MasterAudio.soundsPlayed.Count > 0)
 			Console.WriteLine("sounds: " + string.Join(", ", MasterAudio.soundsPlayed));
 		MasterAudio.soundsPlayed.Clear();
@@ -175,6 +176,16 @@ public static class Program {
 		if (now != board)
 			Console.Write(now);
 		board = now;
+	}
+
+	/// <summary>Each text that a frame changed, so that a text changed twice shows both.</summary>
+	static void ShowTexts() {
+		foreach (tk2dTextMesh text in UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>()) {
+			string old;
+			if ((texts.TryGetValue(text, out old) ? old : "") != text.text)
+				Console.WriteLine("text " + Name(text.transform) + ": " + text.text);
+			texts[text] = text.text;
+		}
 	}
 
 	/// <summary>The board as the player sees it: # wall, . goal, $ ball, * ball on goal, @ cat, + cat on goal.</summary>

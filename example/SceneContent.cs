@@ -2,6 +2,7 @@
 // it: blank skin textures, the world colours, the menus' buttons, the level and world grids, the
 // languages screen, the board prefabs, the cameras, the menu cat and its butterfly, and the
 // "click me" button. The start and the tests load it alike; what is missing is made blank on demand.
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using PathologicalGames;
@@ -14,6 +15,9 @@ public static class SceneContent {
 	public static Transform Field(GameLogic game, string name) {
 		return (Transform)typeof(GameLogic).GetField(name).GetValue(game);
 	}
+
+	/// <summary>The methods that the scene's buttons send.</summary>
+	public static readonly HashSet<string> Methods = new HashSet<string>();
 
 	static GameObject target;
 
@@ -58,6 +62,10 @@ public static class SceneContent {
 		Item(game.LanguagesScreen, "Content/EN", "ChooseLanguage", tk2dUIItem.SelectableUI.Button, 0f, -0.2f);
 		Item(game.LanguagesScreen, "Content/ES", "ChooseLanguage", tk2dUIItem.SelectableUI.Button, 0f, -0.5f);
 		Item(game.LanguagesScreen, "BtnReturn", "LanguagesReturn", tk2dUIItem.SelectableUI.Button, 0.8f, -1.2f);
+		Item(game.CustomizeScreen, "Store", "RequestCustomizeStore", tk2dUIItem.SelectableUI.Button, 0f, -1.2f);
+		Item(game.CustomizeStore, "Cats", "RequestCatSkinsStore", tk2dUIItem.SelectableUI.Button, 0f, 0f);
+		Item(game.CustomizeStore, "Necklaces", "RequestNecklaceSkinsStore", tk2dUIItem.SelectableUI.Button, 0f, -0.3f);
+		Item(game.CustomizeStore, "Balls", "RequestBallsSkinsStore", tk2dUIItem.SelectableUI.Button, 0f, -0.6f);
 		Item(game.PauseScreen, "Resume", "ResumeGame", tk2dUIItem.SelectableUI.Button, 0f, 0f);
 		Item(game.PauseScreen, "Restart", "RestartLevel", tk2dUIItem.SelectableUI.Button, 0f, -0.3f);
 		Item(game.PauseScreen, "Exit", "returnToLevelSelection", tk2dUIItem.SelectableUI.Button, 0f, -0.6f);
@@ -125,6 +133,7 @@ public static class SceneContent {
 		item.Selectable = selectable;
 		item.sendMessageTarget = target;
 		item.SendMessageOnClickMethodName = method;
+		Methods.Add(method);
 		return t;
 	}
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
@@ -70,6 +71,15 @@ public class StartTests : GameTest {
 		Assert.Equal("ExitScreen", Screens);
 		Do("click ExitGame");
 		Assert.True(Application.quitRequested);
+	}
+
+	[Fact]
+	public void AClickSendsOnlyWhatASceneButtonSendsAndAWrongValueIsLogged() {
+		Do("click RequestPlay", "click ChooseWorld 1", "click ChooseLevel 4");
+		Assert.Throws<FormatException>(() => Program.Do("click startNewGame"));
+		Assert.Equal("ChooseLevelScreen, UnlockLevelScreen", Screens);
+		Program.Do("click ShowSuccess Play");
+		Assert.IsType<ArgumentException>(Assert.Single(Engine.errors));
 	}
 
 	[Fact]

@@ -30,6 +30,8 @@ namespace UnityEngine {
 		public static readonly List<Exception> errors = new List<Exception>();
 		/// <summary>Other stand-ins drop their static state here, as a new run of the program would.</summary>
 		public static event Action onReset;
+		/// <summary>Called at the end of each frame, for the host to show what it drew.</summary>
+		public static event Action onFrame;
 
 		/// <summary>An empty scene and a new run; the data folder is kept unless another is given.</summary>
 		public static void Reset(string dataPath = null) {
@@ -79,6 +81,8 @@ namespace UnityEngine {
 			coroutines.RemoveAll(c => c.done);
 			Time.frameCount++;
 			Input.EndFrame();
+			if (onFrame != null)
+				onFrame();
 		}
 
 		static List<Component> AllComponents(bool activeOnly) {

@@ -149,6 +149,10 @@ namespace UnityEngine {
 				} catch (TargetInvocationException e) {
 					Engine.errors.Add(e.InnerException);
 					continue;
+				} catch (ArgumentException e) {
+					// A value the method can't take is logged, as Unity does.
+					Engine.errors.Add(e);
+					continue;
 				}
 				if (result is IEnumerator)
 					b.StartCoroutine((IEnumerator)result);
