@@ -39,7 +39,9 @@ public partial class GameLogic : MonoBehaviour {
 						closestUIITem = MenuError.Find("BtnOK").GetComponent<tk2dUIItem>();
 						if (ActiveUIITem != closestUIITem) {
 							MasterAudio.PlaySoundAndForget("Click");
-							ActiveUIITem.Exit();
+							if (ActiveUIITem != null) {
+								ActiveUIITem.Exit();
+							}
 							ActiveUIITem = closestUIITem;
 							ActiveUIITem.Select();
 						}
@@ -153,7 +155,9 @@ public partial class GameLogic : MonoBehaviour {
 						closestUIITem = MenuError.Find("BtnOK").GetComponent<tk2dUIItem>();
 						if (ActiveUIITem != closestUIITem) {
 							MasterAudio.PlaySoundAndForget("Click");
-							ActiveUIITem.Exit();
+							if (ActiveUIITem != null) {
+								ActiveUIITem.Exit();
+							}
 							ActiveUIITem = closestUIITem;
 							ActiveUIITem.Select();
 						}

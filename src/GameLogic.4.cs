@@ -721,7 +721,7 @@ public partial class GameLogic : MonoBehaviour {
 	public IEnumerator ShowError(string Err) {
 		// If a banner is already visible, it slides out first so the new text is not shown
 		// mid-slide.
-		if (MenuError.localPosition.x >= -1.7f) {
+		if (MenuError.localPosition.x >= -1.8f) {
 			for (int i = 0; i < 7; i++) {
 				MenuError.Translate(new Vector3(-10*Time.fixedDeltaTime, 0, 0));
 				yield return new WaitForFixedUpdate();
@@ -731,8 +731,8 @@ public partial class GameLogic : MonoBehaviour {
 
 		MenuErrorTXT.text = Language.Get(Err);
 		
-		// The banner starts off-screen at -4.14 and slides in to -1.74, which is why the threshold
-		// above is -1.7.
+		// The banner starts off-screen at -4.14 and slides in to -1.74, which the threshold above,
+		// -1.8 as in DismissError, takes as visible.
 		MenuError.localPosition = new Vector3(-4.14f, MenuError.localPosition.y, MenuError.localPosition.z); //Faster fix to IOS crash
 		
 		for (int i = 0; i < 7; i++) {

@@ -107,10 +107,21 @@ public class MenuTests : GameTest {
 
 	[Fact]
 	public void ErrorBannerIsDismissedAndSuccessBannerLeavesByItself() {
-		Do("click SolbeLixLogin");
+		Do("click SolbeLixLogin", "up");
 		Assert.Equal(-1.74f, game.MenuError.localPosition.x);
+		Assert.Equal("MenuError/BtnOK", Program.Focused());
 		Do("a");
 		Assert.Equal(-5.74f, game.MenuError.localPosition.x);
+		Do("click RequestPlay", "click SolbeLixLogin", "left");
+		Assert.Equal("MenuError/BtnOK", Program.Focused());
+		// A second error slides the first one out before its text changes.
+		Do("type SolbeLixUsernameLogin ann");
+		game.SolbeLixLogin();
+		Engine.Step();
+		Assert.Equal("Please enter your username", Tagged("MenuErrorTXT"));
+		Wait(1f);
+		Assert.Equal("Please enter your password", Tagged("MenuErrorTXT"));
+		Assert.Equal(-1.74f, game.MenuError.localPosition.x);
 		Do("click ForgotPassword");
 		Assert.Equal("https://www.gamestudio.example/password/forgot", Application.openedURLs[0]);
 		game.ShowSuccess("TXTPURCHASESUCCESS");
