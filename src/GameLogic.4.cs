@@ -387,8 +387,10 @@ public partial class GameLogic : MonoBehaviour {
 				// name for the click handlers.
 				Contact.localPosition = new Vector3(0, -n*0.24f, -0.1f);
 				Contact.Find("1User").GetComponent<tk2dTextMesh>().text = request.username;
-	            // The handler is added each time a pooled row is spawned.
+	            // A pooled row may come back with its handlers, so they are removed before they are added.
+	            Contact.Find("BtnIgnore").GetComponent<tk2dUIItem>().OnClickUIItem -= IgnoreFriendClick;
 	            Contact.Find("BtnIgnore").GetComponent<tk2dUIItem>().OnClickUIItem += IgnoreFriendClick;
+	            Contact.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem -= AcceptFriendClick;
 	            Contact.Find("BtnAdd").GetComponent<tk2dUIItem>().OnClickUIItem += AcceptFriendClick;
 				
 				++n;
@@ -558,6 +560,7 @@ public partial class GameLogic : MonoBehaviour {
 				Contact.gameObject.name = i.ToString();
 				Contact.localPosition = new Vector3(0, -n*0.24f, -0.1f);
 				Contact.Find("1User").GetComponent<tk2dTextMesh>().text = friend.username;
+	            Contact.Find("BtnRemove").GetComponent<tk2dUIItem>().OnClickUIItem -= RemoveFriendClick;
 	            Contact.Find("BtnRemove").GetComponent<tk2dUIItem>().OnClickUIItem += RemoveFriendClick;
 				
 				++n;

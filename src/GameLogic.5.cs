@@ -139,8 +139,10 @@ public partial class GameLogic : MonoBehaviour
 	
 	public void OnInventoryUpdated(bool success, string error)
 	{
-		// Both pending-key families for packs 1..10 are removed here. The success flag is not
-		// consulted.
+		// Both pending-key families for packs 1..10 are removed once the account has them; a
+		// failed update keeps them for the next login.
+		if (!success)
+			return;
 		for(int i=1;i<=10;i++)
 		{
 			ObscuredPrefs.DeleteKey ( "ToUpdateLevelPack_" + i );
