@@ -261,8 +261,8 @@ public partial class GameLogic : MonoBehaviour
 		
 		loadinginventory=false;
 		
-		// The loading overlay is dropped only when the player is on menu 26 or 1.
-		if (CurrentMenu == 26 || CurrentMenu == 1)
+		// The loading overlay is dropped only on the world chooser or on menu 1, the customize screen.
+		if (CurrentMenu == CurrentMenus.CHOOSE_WORLD_SCREEN || CurrentMenu == 1)
 		{
 			LoadingMenu=false;
 		}

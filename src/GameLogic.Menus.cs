@@ -523,7 +523,7 @@ public partial class GameLogic : MonoBehaviour {
 #region Menu managing solution
 	/// <summary>
 	/// Slides the current screen out left over 7 fixed steps, then slides the target screen in from
-	/// x=-4.14 to -1.74. Menus 32 and 33 open over the current screen without moving it.
+	/// x=-4.14 to -1.74. The unlock screens open over the current screen without moving it.
 	/// MenuTransition blocks all buttons until the slide ends.
 	/// </summary>
 	IEnumerator ChangeMenu(int newMenu) {
@@ -617,12 +617,12 @@ public partial class GameLogic : MonoBehaviour {
 				movetitle=true;
 				movechars=true;
 				break;
-			case 26:
+			case CurrentMenus.CHOOSE_WORLD_SCREEN:
 				trans=ChooseWorldScreen;
 				movetitle=true;
 				movechars=true;
 				break;
-			case 27:
+			case CurrentMenus.CHOOSE_LEVEL_SCREEN:
 				trans=ChooseLevelScreen;
 				transhide=ChooseWorldScreen;
 				break;
@@ -645,11 +645,11 @@ public partial class GameLogic : MonoBehaviour {
 				movechars=true;
 				StartCoroutine("StoreBallOn");
 				break;
-			case 32:
+			case CurrentMenus.UNLOCK_WORLD:
 				trans=UnlockWorldScreen;
 				movehide=false;
 				break;
-			case 33:
+			case CurrentMenus.UNLOCK_LEVEL:
 				trans=UnlockLevelScreen;
 				movehide=false;
 				break;
@@ -691,7 +691,7 @@ public partial class GameLogic : MonoBehaviour {
 			}
 			// The world chooser and customize screen wait here while the inventory is still
 			// loading.
-			if ((CurrentMenu==26)||(CurrentMenu==1)) {
+			if ((CurrentMenu==CurrentMenus.CHOOSE_WORLD_SCREEN)||(CurrentMenu==1)) {
 				if (loadinginventory) {
 					LoadingMenu=true;
 				}
@@ -701,7 +701,7 @@ public partial class GameLogic : MonoBehaviour {
 			}
 			trans.gameObject.SetActive(true);
 			// Reset the level list scroll to the top each time it is opened.
-			if (CurrentMenu==27) {
+			if (CurrentMenu==CurrentMenus.CHOOSE_LEVEL_SCREEN) {
 				ChooseLevelScreen.FindChild("LevelScrollbar").GetComponent<tk2dUIScrollbar>().Value=0;
 			}
 			trans.localPosition=new Vector3(-4.14f,trans.localPosition.y,trans.localPosition.z);
@@ -822,12 +822,12 @@ public partial class GameLogic : MonoBehaviour {
 				movetitle=true;
 				movechars=true;
 				break;
-			case 26:
+			case CurrentMenus.CHOOSE_WORLD_SCREEN:
 				trans=ChooseWorldScreen;
 				movetitle=true;
 				movechars=true;
 				break;
-			case 27:
+			case CurrentMenus.CHOOSE_LEVEL_SCREEN:
 				updateWorldSelector();
 				trans=ChooseLevelScreen;
 				transbring=ChooseWorldScreen;
@@ -861,12 +861,12 @@ public partial class GameLogic : MonoBehaviour {
 				movechars=true;
 				StartCoroutine("StoreBallOff");
 				break;
-			case 32:
+			case CurrentMenus.UNLOCK_WORLD:
 				trans=UnlockWorldScreen;
 				transbring=ChooseWorldScreen;
 				movebring=false;
 				break;
-			case 33:
+			case CurrentMenus.UNLOCK_LEVEL:
 				trans=UnlockLevelScreen;
 				transbring=ChooseLevelScreen;
 				movebring=false;
@@ -942,8 +942,8 @@ public partial class GameLogic : MonoBehaviour {
 			case 24:
 				CurrentMenu=4;
 				break;
-			case 27:
-				CurrentMenu=26;
+			case CurrentMenus.CHOOSE_LEVEL_SCREEN:
+				CurrentMenu=CurrentMenus.CHOOSE_WORLD_SCREEN;
 				break;
 			case 28:
 				CurrentMenu=1;
@@ -953,11 +953,11 @@ public partial class GameLogic : MonoBehaviour {
 			case 31:
 				CurrentMenu=28;
 				break;
-			case 32:
-				CurrentMenu=26;
+			case CurrentMenus.UNLOCK_WORLD:
+				CurrentMenu=CurrentMenus.CHOOSE_WORLD_SCREEN;
 				break;
-			case 33:
-				CurrentMenu=27;
+			case CurrentMenus.UNLOCK_LEVEL:
+				CurrentMenu=CurrentMenus.CHOOSE_LEVEL_SCREEN;
 				break;
 			default:
 				CurrentMenu=0;

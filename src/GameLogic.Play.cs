@@ -139,7 +139,7 @@ public partial class GameLogic : MonoBehaviour {
 
 		/// <summary>
 		/// Fades the black overlay from alpha 0.6 to 0 at 0.8 per second, about 0.75 s, then opens
-		/// the menu chosen by CurrentMenu (12 languages, 27 level selection, otherwise main menu).
+		/// the menu chosen by CurrentMenu (12 languages, the level selection, otherwise main menu).
 		/// </summary>
 		private IEnumerator FadeIn() {
 			BlackScreen = true;
@@ -159,7 +159,7 @@ public partial class GameLogic : MonoBehaviour {
 			MenuTransition = false;
 			if (CurrentMenu == 12) {
 				SetActiveMenu(LanguagesScreen);
-			} else if (CurrentMenu == 27) { 
+			} else if (CurrentMenu == CurrentMenus.CHOOSE_LEVEL_SCREEN) { 
 				SetActiveMenu(ChooseLevelScreen);
 			} else { 
 				SetActiveMenu(MainMenuScreen);
@@ -569,7 +569,7 @@ public partial class GameLogic : MonoBehaviour {
 				ChooseLevelScreen.localPosition = new Vector3(-1.74F,ChooseLevelScreen.localPosition.y,ChooseLevelScreen.localPosition.z);
 				ChooseLevelScreen.gameObject.SetActive(true);
 				updateLevelSelector();
-				CurrentMenu = 27;
+				CurrentMenu = CurrentMenus.CHOOSE_LEVEL_SCREEN;
 				gamepausescreen = 0;
 				StartCoroutine("FadeIn");
 			}
