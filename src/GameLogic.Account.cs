@@ -71,7 +71,7 @@ public partial class GameLogic : MonoBehaviour
 					{
 						// The values are compared as bytes, so a device value of 3 replaces an
 						// account value of 2 but never a 4.
-						if(tolevels[j]>(byte)accountLevelPack[i].levels[j])
+						if(tolevels[j]>accountLevelPack[i].levels[j])
 						{
 							accountLevelPack[i].levels[j] = tolevels[j];
 							updateinventory=true;
@@ -91,7 +91,7 @@ public partial class GameLogic : MonoBehaviour
 
 			// totalStars was just recomputed from the merged data. A sum above the leaderboard
 			// record is queued as an unsent record and pushed at once.
-			if((int)totalStars>(int)accountRecord)
+			if(totalStars>accountRecord)
 			{
 				ObscuredPrefs.SetInt("bestRecordNotSent", totalStars);
 				SendNewRecord();
@@ -185,16 +185,16 @@ public partial class GameLogic : MonoBehaviour
 						{
 							// Subtracting 48 turns the ASCII digit into its value, so the
 							// character '3' becomes 3.
-							accountLevelPack[i].levels[j]=(ObscuredByte)(byte)(intLevelInfo[j]-48);
+							accountLevelPack[i].levels[j]=(byte)(intLevelInfo[j]-48);
 							// For each level, stars come from the higher of the account value and
 							// the device value. A value v of 2 or more contributes v-1 stars, so a
 							// 4 gives 3 stars, while 0 and 1 give none.
-							if((byte)accountLevelPack[i].levels[j] > (byte)levelPack[i].levels[j])
+							if(accountLevelPack[i].levels[j] > levelPack[i].levels[j])
 							{
 								
-								if((byte)accountLevelPack[i].levels[j]>=(byte)2)
+								if(accountLevelPack[i].levels[j]>=2)
 								{
-									triscore+=(byte)accountLevelPack[i].levels[j]-1;
+									triscore+=accountLevelPack[i].levels[j]-1;
 									// This ends as the last scoring level in pack order. A star on
 									// pack 2, level 8 gives 107.
 									greatestLevel = thislevelpackglobalnum + j;
@@ -202,16 +202,16 @@ public partial class GameLogic : MonoBehaviour
 							}
 							else
 							{
-								if((byte)levelPack[i].levels[j] >= (byte)2)
+								if(levelPack[i].levels[j] >= 2)
 								{
-									triscore+=(byte)levelPack[i].levels[j]-1;
+									triscore+=levelPack[i].levels[j]-1;
 									greatestLevel = thislevelpackglobalnum + j;
 								}
 							}
 						}
 						levelPack[i].starsnumber=triscore;
 					}
-					totalStars+=(ObscuredInt)levelPack[i].starsnumber;
+					totalStars+=levelPack[i].starsnumber;
 				}
 				
 				// The new level is stored as unsent so that SendNewRecord attaches it to the next
@@ -232,32 +232,32 @@ public partial class GameLogic : MonoBehaviour
 		
 		newcontentunlocked=false;
 		
-		catSkin=(ObscuredInt)ObscuredPrefs.GetInt("catSkin", 0);
-		necklaceSkin=(ObscuredInt)ObscuredPrefs.GetInt("necklaceSkin", 0);
-		ballsSkin=(ObscuredInt)ObscuredPrefs.GetInt("ballsSkin", 0);
+		catSkin=ObscuredPrefs.GetInt("catSkin", 0);
+		necklaceSkin=ObscuredPrefs.GetInt("necklaceSkin", 0);
+		ballsSkin=ObscuredPrefs.GetInt("ballsSkin", 0);
 		// A saved skin that this account has not unlocked falls back to the default skin 0.
-		if(CatUnlocked((int)catSkin)==false)
-			catSkin=(ObscuredInt)0;
-		if(NecklaceUnlocked((int)necklaceSkin)==false)
-			necklaceSkin=(ObscuredInt)0;
-		if(BallUnlocked((int)ballsSkin)==false)
-			ballsSkin=(ObscuredInt)0;
-		catMaterial.mainTexture = catTextures[(int)catSkin];
+		if(CatUnlocked(catSkin)==false)
+			catSkin=0;
+		if(NecklaceUnlocked(necklaceSkin)==false)
+			necklaceSkin=0;
+		if(BallUnlocked(ballsSkin)==false)
+			ballsSkin=0;
+		catMaterial.mainTexture = catTextures[catSkin];
 		// Necklace 0 means no necklace, so the textures are offset by one: necklaceSkin 3 uses
 		// necklaceTextures[2].
-		if((int)necklaceSkin==0)
+		if(necklaceSkin==0)
 		{
 			catNecklace.enabled=false;
 			menuCatNecklace.enabled=false;
 		}
 		else
 		{
-			matNecklace.mainTexture=necklaceTextures[(int)necklaceSkin-1];
+			matNecklace.mainTexture=necklaceTextures[necklaceSkin-1];
 			catNecklace.enabled=true;
 			menuCatNecklace.enabled=true;
 		}
-		matBalls.mainTexture=ballTextures[(int)ballsSkin];
-		matBallTrans.mainTexture=ballTextures[(int)ballsSkin];
+		matBalls.mainTexture=ballTextures[ballsSkin];
+		matBallTrans.mainTexture=ballTextures[ballsSkin];
 		
 		loadinginventory=false;
 		
@@ -930,11 +930,11 @@ public partial class GameLogic : MonoBehaviour
 					// A newly unlocked pack gets its first three levels opened. A level value of 1
 					// means playable with no stars.
 					if(levelPack[view].levels[0]==0)
-						levelPack[view].levels[0]=(byte)1;
+						levelPack[view].levels[0]=1;
 					if(levelPack[view].levels[1]==0)
-						levelPack[view].levels[1]=(byte)1;
+						levelPack[view].levels[1]=1;
 					if(levelPack[view].levels[2]==0)
-						levelPack[view].levels[2]=(byte)1;	
+						levelPack[view].levels[2]=1;	
 				}
 			}
 		}
@@ -963,13 +963,13 @@ public partial class GameLogic : MonoBehaviour
 		}
 		else if(id=="unlockonelevel")
 		{
-			LevelPack thisLevelPack = levelPack[(int)worldNumber-1];
+			LevelPack thisLevelPack = levelPack[worldNumber-1];
 			// The level is written both to the live pack and to the pending "ToUpdate" array. That
 			// way mergeDeviceAndAccount pushes it to the account on the next login.
 			byte[] toLevels = ObscuredPrefs.GetByteArray("ToUpdateLevelPackLevels_"+thisLevelPack.number, (byte)0, 100);
-			toLevels[(int)levelNumber-1]=1;
+			toLevels[levelNumber-1]=1;
 			// The indices are 1-based: world 2, level 5 opens levelPack[1].levels[4].
-			thisLevelPack.levels[(int)levelNumber-1]=(byte)1;
+			thisLevelPack.levels[levelNumber-1]=1;
 			byte[] tempLevels = new byte[100];
 			for(int i=0;i<100;i++)
 			{
@@ -991,11 +991,11 @@ public partial class GameLogic : MonoBehaviour
 					newcontentunlocked=true;
 				}
 				if(levelPack[view].levels[0]==0)
-					levelPack[view].levels[0]=(byte)1;
+					levelPack[view].levels[0]=1;
 				if(levelPack[view].levels[1]==0)
-					levelPack[view].levels[1]=(byte)1;
+					levelPack[view].levels[1]=1;
 				if(levelPack[view].levels[2]==0)
-					levelPack[view].levels[2]=(byte)1;	
+					levelPack[view].levels[2]=1;	
 			}
 		}
 		

@@ -668,9 +668,7 @@ public partial class GameLogic : MonoBehaviour {
 		if (MenuTransition || CurrentMenu != CurrentMenus.CHOOSE_WORLD_SCREEN) {
 			return;
 		}
-		GameObject currentLevel = button.gameObject;
-		string worldNumberString = currentLevel.name;
-		worldNumber = int.Parse(worldNumberString);
+		worldNumber = int.Parse(button.gameObject.name);
 		// Only worlds 1..10 exist. Out-of-range names fall back to world 1, which needs no unlock
 		// check.
 		if (worldNumber <= 0 || worldNumber >= 11) {
@@ -678,7 +676,7 @@ public partial class GameLogic : MonoBehaviour {
 		}
 		// Locked world: show the star cost and price. With no shop available, show an error
 		// instead.
-		if (worldNumber >= 2 && (int)levelPack[worldNumber - 1].unlocked == 0) {
+		if (worldNumber >= 2 && levelPack[worldNumber - 1].unlocked == 0) {
 			if (IAPisReady()) {
 				string numStars;
 				switch ((int)worldNumber) {
@@ -758,7 +756,7 @@ public partial class GameLogic : MonoBehaviour {
 			levelIdx = int.Parse(levelStr) - 1;
 			// A level shows the better of its local and account progress: 0 locked, 1 done, then
 			// 2..4 for 1..3 stars.
-			switch (Mathf.Max((int)(byte)levelPack[worldIdx].levels[levelIdx], (int)(byte)accountLevelPack[worldIdx].levels[levelIdx])) {
+			switch (Mathf.Max(levelPack[worldIdx].levels[levelIdx], accountLevelPack[worldIdx].levels[levelIdx])) {
 			case 0: //Locked
 				level.color = tintedC;
 				glow.GetChild(0).gameObject.SetActive(false); //1.COMPLETED
@@ -834,8 +832,7 @@ public partial class GameLogic : MonoBehaviour {
 		if (MenuTransition || CurrentMenu != CurrentMenus.CHOOSE_LEVEL_SCREEN) {
 			return;
 		}
-		GameObject currentLevel = button.gameObject;
-		levelNumber = int.Parse(currentLevel.name);
+		levelNumber = int.Parse(button.gameObject.name);
 		// Levels run 1..100; out-of-range names fall back to level 1.
 		if (levelNumber <= 0 || levelNumber >= 101) {
 			levelNumber = 1;

@@ -40,7 +40,7 @@ public partial class GameLogic : MonoBehaviour {
 
 			gamepaused = false;
 			gamepausescreen = 0;
-			accountRecord = (ObscuredInt)0;
+			accountRecord = 0;
 			Screen.sleepTimeout = SleepTimeout.SystemSetting;
 			BlackTex = GameObject.FindWithTag("BlackScreen").GetComponent<GUITexture>();
 			Rankings = new CBLeaderboard(0x6,"EP Sokoban Catzzles Highscores","EP Sokoban Catzzles Highscores Leaderboard");
@@ -83,8 +83,6 @@ public partial class GameLogic : MonoBehaviour {
 			// From here on the same variable holds width over height.
 			AspectRatio = (float)Screen.width / (float)Screen.height;
 			Transform HUD = GameObject.FindWithTag("HUD").transform;
-			Component[] components;
-			Transform FondoIntro = GameObject.FindWithTag("FondoIntro").transform;
 			GUICamera.transform.position = new Vector3(170.5F,GUICamera.transform.position.y,GUICamera.transform.position.z);
 			HUD.localPosition = new Vector3(300.25F,HUD.localPosition.y,HUD.localPosition.z);
 			gameObject.transform.position = new Vector3(0,0,0);
@@ -211,10 +209,10 @@ public partial class GameLogic : MonoBehaviour {
 			MasterAudio.PausePlaylist();
 			for (int i = 1; i <= 10; i++) {
 				yield return new WaitForFixedUpdate();
-				num = ((float)i) * 0.1f;
+				num = i * 0.1f;
 				LevelCompletedContent.localScale = new Vector3(num,num,num);
 				// Ten steps of 0.0588235 leave the backdrop alpha near 0.588, not fully opaque.
-				num = ((float)i) * 0.0588235f;
+				num = i * 0.0588235f;
 				LevelCompletedBackSprite.color = new Color(1f,1f,1f,num);
 			}
 			key = result.ActingVariation.name;
@@ -321,7 +319,7 @@ public partial class GameLogic : MonoBehaviour {
 				yield break;
 			gamepaused = true;
 			gamepausescreen = 7;
-			controladorMapa.removeSavedLevel((int)levelNumber,(int)worldNumber);
+			controladorMapa.removeSavedLevel(levelNumber,worldNumber);
 			
 			bool updateLevels = false;
 			bool updateScore = false;
@@ -332,18 +330,18 @@ public partial class GameLogic : MonoBehaviour {
 			if (pushes <= minpushes) {
 				stars = 3;
 			}
-			else if (pushes <= (long)Mathf.CeilToInt(minpushes * 1.2f)) {
+			else if (pushes <= Mathf.CeilToInt(minpushes * 1.2f)) {
 				stars = 2;
 			}
 			else {
 				stars = 1;
 			}
-			LevelPack levelP = levelPack[(int)worldNumber-1];
+			LevelPack levelP = levelPack[worldNumber-1];
 			byte[] toUpdateLevels = ObscuredPrefs.GetByteArray("ToUpdateLevelPackLevels_"+levelP.number.ToString(),0,100);
 			// Levels are numbered across worlds as (world-1)*100 + (level-1), e.g. world 2 level 5
 			// is 104, so a higher value means further progress.
-			int auxbestlevelcompleted = ((int)worldNumber-1)*100 + (int)levelNumber - 1;
-			if (auxbestlevelcompleted > (int)bestAccountLevel) {
+			int auxbestlevelcompleted = (worldNumber-1)*100 + levelNumber - 1;
+			if (auxbestlevelcompleted > bestAccountLevel) {
 				bestAccountLevel = auxbestlevelcompleted;
 				ObscuredPrefs.SetInt("bestRecordLevelNotSent", auxbestlevelcompleted);
 				updateScore = true;
@@ -352,27 +350,27 @@ public partial class GameLogic : MonoBehaviour {
 			// A level byte of 0 is locked, 1 is unlocked but unplayed, and n >= 2 means n-1 stars.
 			// Clearing a level that neither device nor account had beaten unlocks the next locked
 			// one.
-			if ((byte)levelP.levels[(int)levelNumber-1] <= 1 && (byte)accountLevelPack[(int)worldNumber-1].levels[(int)levelNumber-1] <= 1) {
+			if (levelP.levels[levelNumber-1] <= 1 && accountLevelPack[worldNumber-1].levels[levelNumber-1] <= 1) {
 				unlocknewlevel = true;
 			}
-			if ((byte)accountLevelPack[(int)worldNumber-1].levels[(int)levelNumber-1] <= stars) {
-				toUpdateLevels[(int)levelNumber-1] = (byte)(stars + 1);
+			if (accountLevelPack[worldNumber-1].levels[levelNumber-1] <= stars) {
+				toUpdateLevels[levelNumber-1] = (byte)(stars + 1);
 				updateLevels = true;
 			}
-			if ((byte)levelP.levels[(int)levelNumber-1] <= 1) {
+			if (levelP.levels[levelNumber-1] <= 1) {
 				updateScore = true;
 				levelP.starsnumber += stars;
 				totalStars += stars;
-				levelP.levels[(int)levelNumber-1] = (byte)(stars + 1);
+				levelP.levels[levelNumber-1] = (byte)(stars + 1);
 				updateLevels = true;
 				UnlockWithStars();
 				prefssave = true;
 			}
-			else if (((byte)levelP.levels[(int)levelNumber-1] - 1) < stars) {
+			else if ((levelP.levels[levelNumber-1] - 1) < stars) {
 				updateScore = true;
-				levelP.starsnumber += (stars - (byte)levelP.levels[(int)levelNumber-1] + 1);
-				totalStars += (stars - (byte)levelP.levels[(int)levelNumber-1] + 1);
-				levelP.levels[(int)levelNumber-1] = (byte)(stars + 1);
+				levelP.starsnumber += (stars - levelP.levels[levelNumber-1] + 1);
+				totalStars += (stars - levelP.levels[levelNumber-1] + 1);
+				levelP.levels[levelNumber-1] = (byte)(stars + 1);
 				UnlockWithStars();
 				prefssave = true;
 			}
@@ -380,14 +378,14 @@ public partial class GameLogic : MonoBehaviour {
 			if (unlocknewlevel) {
 				int i = 0;
 				bool found = false;
-				LevelPack accountLP = accountLevelPack[(int)worldNumber-1];
+				LevelPack accountLP = accountLevelPack[worldNumber-1];
 				// Opens only the first level locked on both device and account, so one clear
 				// unlocks at most one level; if none is locked, nothing changes.
 				while (!found && i < 100) {
-					if (((byte)levelP.levels[i]) == 0 && ((byte)accountLP.levels[i]) == 0)
+					if (levelP.levels[i] == 0 && accountLP.levels[i] == 0)
 					{
 						found = true;
-						levelP.levels[i] = (byte)1;
+						levelP.levels[i] = 1;
 						toUpdateLevels[i] = 1;
 					}
 					i++;
@@ -399,7 +397,7 @@ public partial class GameLogic : MonoBehaviour {
 				byte[] auxLevels = new byte[100];
 				int i = 0;
 				while ( i < 100) {
-					auxLevels[i] = (byte)levelP.levels[i];
+					auxLevels[i] = levelP.levels[i];
 					i++;
 				}
 				ObscuredPrefs.SetByteArray("LevelPackLevels_" + levelP.number.ToString(),auxLevels);
@@ -414,7 +412,7 @@ public partial class GameLogic : MonoBehaviour {
 			}
 			
 			if (updateScore) {
-				ObscuredPrefs.SetInt("bestRecordNotSent", (int)totalStars);
+				ObscuredPrefs.SetInt("bestRecordNotSent", totalStars);
 				prefssave = true;
 				SendNewRecord();
 			}
@@ -480,7 +478,7 @@ public partial class GameLogic : MonoBehaviour {
 		public void RestartLevel() {
 			if (gamepaused && gamepausescreen == 1 && !paused && !MenuTransition) {
 				PauseScreen.localPosition = new Vector3(-300f,PauseScreen.localPosition.y,PauseScreen.localPosition.z);
-				controladorMapa.removeSavedLevel((int)levelNumber,(int)worldNumber);
+				controladorMapa.removeSavedLevel(levelNumber,worldNumber);
 				StartCoroutine(repeatLevel());
 			}
 		}
@@ -516,7 +514,7 @@ public partial class GameLogic : MonoBehaviour {
 				gamepausescreen = 0;
 				Screen.sleepTimeout = SleepTimeout.NeverSleep;
 				transMouseDown = null;
-				controladorMapa.InitLevel((int)levelNumber,(int)worldNumber,this);
+				controladorMapa.InitLevel(levelNumber,worldNumber,this);
 				BlackScreenAlpha = 0.6f;
 				while (BlackScreenAlpha > 0f) {
 					BlackScreenAlpha -= Time.deltaTime * 0.8F;
@@ -592,14 +590,14 @@ public partial class GameLogic : MonoBehaviour {
 					int i = 0;
 					// Skips levels already cleared (byte >= 2) and takes the first one that is
 					// not; if that level is still locked the player goes to level selection.
-					while (i < 100 && (byte)levelPack[worldNumber-1].levels[i] >= 2)
+					while (i < 100 && levelPack[worldNumber-1].levels[i] >= 2)
 						i++;
 					if (i >= 100) {
 						StartCoroutine(returnToLevelSelection());
 						yield break;
 					}
 					levelNumber = i+1;
-					if ((byte)levelPack[worldNumber-1].levels[levelNumber-1] == 0){
+					if (levelPack[worldNumber-1].levels[levelNumber-1] == 0){
 						StartCoroutine(returnToLevelSelection());
 						yield break;
 					}				
@@ -607,14 +605,14 @@ public partial class GameLogic : MonoBehaviour {
 					// levelNumber is one-based, so using it as an index starts the search at the
 					// level after the current one.
 					int i = levelNumber;
-					while (i < 100 && (byte)levelPack[worldNumber-1].levels[i] >= 2)
+					while (i < 100 && levelPack[worldNumber-1].levels[i] >= 2)
 						i++;
 					if (i >= 100) {
 						StartCoroutine(returnToLevelSelection());
 						yield break;
 					}
 					levelNumber = i+1;
-					if ((byte)levelPack[worldNumber-1].levels[levelNumber-1] == 0){
+					if (levelPack[worldNumber-1].levels[levelNumber-1] == 0){
 						StartCoroutine(returnToLevelSelection());
 						yield break;
 					}				
@@ -649,7 +647,7 @@ public partial class GameLogic : MonoBehaviour {
 				txtLevel.text = levelNumber.ToString();
 				txtWorld.text = Language.Get("TXTLEVEL_"+worldNumber);
 				transMouseDown = null;
-				controladorMapa.InitLevel((int)levelNumber,(int)worldNumber,this);
+				controladorMapa.InitLevel(levelNumber,worldNumber,this);
 				BlackScreenAlpha = 0.6f;
 				while (BlackScreenAlpha > 0f) {
 					BlackScreenAlpha -= Time.deltaTime * 0.8F;
@@ -691,7 +689,7 @@ public partial class GameLogic : MonoBehaviour {
 			txtLevel.text = levelNumber.ToString();
 			txtWorld.text = Language.Get("TXTLEVEL_"+worldNumber);
 			transMouseDown = null;
-			controladorMapa.InitLevel((int)levelNumber,(int)worldNumber,this);
+			controladorMapa.InitLevel(levelNumber,worldNumber,this);
 			paused = false;
 			gamepaused = false;
 			gamepausescreen = 0;

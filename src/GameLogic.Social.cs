@@ -679,18 +679,18 @@ public partial class GameLogic : MonoBehaviour {
 			for (int i = 0; i < 10; i++)
 			{
 				int j;
-				byte numberOfSector = (byte)(i+1);
-				accountLevelPack[i] = new LevelPack(numberOfSector);
+				byte packNumber = (byte)(i+1);
+				accountLevelPack[i] = new LevelPack(packNumber);
 				LevelPack levelPkg = levelPack[i];
 				// Stars are recounted from the local levelPack: a level value v of at least 2 adds
 				// v-1, so 4 adds 3 stars and 2 adds 1, to the total and to the pack's count.
 				levelPkg.starsnumber = 0;
 				for (j = 0; j < 100; j++)
 				{
-					if ((byte)levelPkg.levels[j] >= 2)
+					if (levelPkg.levels[j] >= 2)
 					{
-						totalStars += (byte)levelPkg.levels[j] - 1;
-						levelPkg.starsnumber += (byte)levelPkg.levels[j] - 1;
+						totalStars += levelPkg.levels[j] - 1;
+						levelPkg.starsnumber += levelPkg.levels[j] - 1;
 					}
 				}
 			}

@@ -244,21 +244,21 @@ public partial class GameLogic : MonoBehaviour{
 		CBManager.instance.OnInventoryUpdated+=OnInventoryUpdated;
 		
 		totalStars=0;
-		byte b;
-		byte[] sti;
+		byte packNumber;
+		byte[] savedLevels;
 		byte i;
-		int j,k;
-		byte l;
+		int j,packStars;
+		byte levelValue;
 		int posUserLevel=0;
 		bestAccountLevel=0;
 		// Rebuilds every pack from prefs and sums the stars. Both the in-memory packs and the
 		// account copies are numbered 1..10, while the array index is 0..9.
 		for(i=0;i<10;i++){
-			b=(byte)(i+1);
+			packNumber=(byte)(i+1);
 			int LevelPackSubSum=i*100;
-			accountLevelPack[i]=new LevelPack(b);
-			levelPack[i]=new LevelPack(b);
-			levelPack[i].unlocked=ObscuredPrefs.GetInt("LevelPack_"+b.ToString());
+			accountLevelPack[i]=new LevelPack(packNumber);
+			levelPack[i]=new LevelPack(packNumber);
+			levelPack[i].unlocked=ObscuredPrefs.GetInt("LevelPack_"+packNumber.ToString());
 			
 			// The stored flag is trusted only as 0 or 1. The value 2 means "unlocked this session"
 			// and exists only in memory (see UnlockLevelPack).
@@ -268,14 +268,14 @@ public partial class GameLogic : MonoBehaviour{
 			// Each pack keeps one byte per level, 100 levels, defaulting to 0. A level byte of 0
 			// or 1 earns no stars; 2 and above earn (byte - 1) stars, so a byte of 4 gives 3
 			// stars.
-			sti=ObscuredPrefs.GetByteArray("LevelPackLevels_"+b.ToString(),(byte)0,100);
-			k=0;
+			savedLevels=ObscuredPrefs.GetByteArray("LevelPackLevels_"+packNumber.ToString(),(byte)0,100);
+			packStars=0;
 			for(j=0;j<100;j++){
-				l=sti[j];
-				levelPack[i].levels[j]=l;
+				levelValue=savedLevels[j];
+				levelPack[i].levels[j]=levelValue;
 				
-				if(l>=2){
-					k+=(l-1);
+				if(levelValue>=2){
+					packStars+=(levelValue-1);
 					// Overall position is packIndex*100 + level and is overwritten by each later
 					// scored level. For example, level 5 of the second pack gives 105, and the
 					// last scored level in scan order wins.
@@ -283,8 +283,8 @@ public partial class GameLogic : MonoBehaviour{
 				}
 			}
 			
-			levelPack[i].starsnumber=k;
-			totalStars+=k;
+			levelPack[i].starsnumber=packStars;
+			totalStars+=packStars;
 		}
 		
 			
@@ -498,7 +498,7 @@ public partial class GameLogic : MonoBehaviour{
 	private void UnlockLevelPack(ref LevelPack levelP){
 		
 		string LevelNum=levelP.number.ToString();
-		byte[] sti=ObscuredPrefs.GetByteArray("ToUpdateLevelPackLevels_"+LevelNum,(byte)0,100);
+		byte[] toUpdateLevels=ObscuredPrefs.GetByteArray("ToUpdateLevelPackLevels_"+LevelNum,(byte)0,100);
 		if(levelP.unlocked<=1){
 			
 			levelP.unlocked=2;
@@ -509,28 +509,28 @@ public partial class GameLogic : MonoBehaviour{
 			ObscuredPrefs.SetInt("ToUpdateLevelPack_"+LevelNum,1);
 			// Opens the first three levels of a newly unlocked pack, raising only those still at 0
 			// to 1. Played levels keep their stars.
-			if((byte)levelP.levels[0]==0){
+			if(levelP.levels[0]==0){
 				levelP.levels[0]=1;
-				sti[0]=1;
+				toUpdateLevels[0]=1;
 			}
-			if((byte)levelP.levels[1]==0){
+			if(levelP.levels[1]==0){
 				levelP.levels[1]=1;
-				sti[1]=1;
+				toUpdateLevels[1]=1;
 			}
-			if((byte)levelP.levels[2]==0){
+			if(levelP.levels[2]==0){
 				levelP.levels[2]=1;
-				sti[2]=1;
+				toUpdateLevels[2]=1;
 			}
 			
 			// The pending-update copy and the main level array are written separately; the pending
 			// copy only has the three opened levels changed.
-			ObscuredPrefs.SetByteArray("ToUpdateLevelPackLevels_"+LevelNum,sti);
+			ObscuredPrefs.SetByteArray("ToUpdateLevelPackLevels_"+LevelNum,toUpdateLevels);
 			
-			byte[] b=new byte[100];
+			byte[] levels=new byte[100];
 			for(int i=0;i<100;i++)
-				b[i]=(byte)levelP.levels[i];
+				levels[i]=levelP.levels[i];
 			
-			ObscuredPrefs.SetByteArray("LevelPackLevels_"+LevelNum,b);
+			ObscuredPrefs.SetByteArray("LevelPackLevels_"+LevelNum,levels);
 			
 			// Saving is deferred: the caller flushes prefs when prefssave is set.
 			prefssave=true;
